@@ -88,6 +88,7 @@ namespace NorvoTro.Authentication
             var json = JsonConvert.SerializeObject(account);
 
             this.account = account;
+            TorsavexClient.Default.SetAccessToken(account.AccessToken);
             await LoadPictureToken();
             
             // Roles belong to the previous account, so the cache is dropped.
@@ -140,7 +141,7 @@ namespace NorvoTro.Authentication
             set
             {
                 developer = value;
-                SecureStorage.SetAsync(key: "Developer", data: developer.ToString()).Wait();
+                SecureStorage.SetAsync(key: "Developer", value: developer.ToString()).Wait();
             }
         }
 

@@ -29,7 +29,7 @@ namespace NorvoTro.Views
             MasterBehavior = MasterBehavior.SplitOnLandscape;
             // The XAML already creates the ID card detail, so it is registered here; otherwise the
             // first menu visit would build a second IdCardPage.
-            MenuPages.Add((int)MenuItemType.myIDCard, (NavigationPage)Detail);
+            MenuPages.Add((int)MenuItemType.IdCard, (NavigationPage)Detail);
         }
 
         protected override async void OnAppearing()
@@ -55,34 +55,34 @@ namespace NorvoTro.Views
                 // entry.
                 switch (id)
                 {
-                    case (int)MenuItemType.MyProfile:
+                    case (int)MenuItemType.Account:
                         MenuPages.Add(id, new NavigationPage(new PersonPage("me")));
                         break;
-                    case (int)MenuItemType.TorsavexMededelingen:
+                    case (int)MenuItemType.Announcements:
                         MenuPages.Add(id, new NavigationPage(new NewsFeedPage("TorsavexMededelingen")));
                         break;
-                    case (int)MenuItemType.TorsavexMedewerkersplein:
+                    case (int)MenuItemType.AnnouncementsEmployees:
                         MenuPages.Add(id, new NavigationPage(new NewsFeedPage("TorsavexMedewerkersplein")));
                         break;
-                    case (int)MenuItemType.CanvasDelivery:
+                    case (int)MenuItemType.Canvas:
                         MenuPages.Add(id, new NavigationPage(new CanvasCoursesPage()));
                         break;
-                    case (int)MenuItemType.SearchPeople:
+                    case (int)MenuItemType.Employees:
                         MenuPages.Add(id, new NavigationPage(new StaffPage()));
                         break;
                     case (int)MenuItemType.HelloTalent:
                         MenuPages.Add(id, new NavigationPage(new HelloTalentPage(false)));
                         break;
-                    case (int)MenuItemType.myIDCard:
+                    case (int)MenuItemType.IdCard:
                         MenuPages.Add(id, new NavigationPage(new IdCardPage()));
                         break;
-                    case (int)MenuItemType.TorsavexNieuws:
+                    case (int)MenuItemType.News:
                         MenuPages.Add(id, new NavigationPage(new NewsFeedPage("Torsavex")));
                         break;
-                    case (int)MenuItemType.myPlanning:
+                    case (int)MenuItemType.Planning:
                         MenuPages.Add(id, new NavigationPage(new PlanningPage("me", "")));
                         break;
-                    case (int)MenuItemType.FreeStudyRooms:
+                    case (int)MenuItemType.Schedule:
                         MenuPages.Add(id, new NavigationPage(new SchedulePage()));
                         break;
                     case (int)MenuItemType.Settings:

@@ -4,7 +4,6 @@ using NorvoTro.Models;
 using NorvoTro.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using NorvoTro.Cache;
 
 namespace NorvoTro.Views
 {
