@@ -28,7 +28,7 @@ sealed class PhonePlatformServices(MainLoop loop) : IPlatformServices
         }), null, interval, Timeout.InfiniteTimeSpan);
     }
 
-    public void OpenUriAction(Uri uri) => Xamarin.Essentials.Launcher.OpenAsync(uri);
+    public void OpenUriAction(Uri uri) => Xamarin.Essentials.Launcher.OpenAsync(uri.OriginalString);
     public string GetHash(string input) => Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(input)));
     public string GetMD5Hash(string input) => Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(input)));
     public Color GetNamedColor(string name) => Color.Default;

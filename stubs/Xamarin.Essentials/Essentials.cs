@@ -27,7 +27,7 @@ namespace Xamarin.Essentials
         public static NetworkAccess NetworkAccess { get; set; } = NetworkAccess.Internet;
         /// <summary>What DeviceDisplay.MainDisplayInfo reports (a portrait phone by default).</summary>
         public static DisplayInfo MainDisplayInfo { get; set; } =
-            new DisplayInfo(1080, 2340, 2.75, DisplayOrientation.Portrait, DisplayRotation.Rotation0, 60f);
+            new DisplayInfo(DisplayOrientation.Portrait);
         /// <summary>The folder that holds the phone's files: LocalApplicationData/NorvoTro.</summary>
         public static string DataFolder =>
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "NorvoTro");
@@ -95,32 +95,21 @@ namespace Xamarin.Essentials
             }
         }
 
-        public static void RemoveAll()
-        {
-            lock (gate) if (File.Exists(FilePath)) File.Delete(FilePath);
-        }
     }
 
     public enum BrowserLaunchMode { SystemPreferred = 0, External = 1 }
     public enum BrowserTitleMode { Default = 0, Show = 1, Hide = 2 }
-    [Flags] public enum BrowserLaunchFlags { None = 0, LaunchAdjacent = 1, PresentAsPageSheet = 2, PresentAsFormSheet = 4 }
 
     public class BrowserLaunchOptions
     {
         public System.Drawing.Color? PreferredToolbarColor { get; set; }
-        public System.Drawing.Color? PreferredControlColor { get; set; }
         public BrowserLaunchMode LaunchMode { get; set; }
         public BrowserTitleMode TitleMode { get; set; }
-        public BrowserLaunchFlags Flags { get; set; }
     }
 
     public static class Browser
     {
-        public static Task OpenAsync(string uri) => OpenAsync(uri, new BrowserLaunchOptions());
-        public static Task OpenAsync(string uri, BrowserLaunchMode launchMode) => OpenAsync(uri, new BrowserLaunchOptions { LaunchMode = launchMode });
         public static Task OpenAsync(string uri, BrowserLaunchOptions options) => OpenAsync(new Uri(uri), options);
-        public static Task OpenAsync(Uri uri) => OpenAsync(uri, new BrowserLaunchOptions());
-        public static Task OpenAsync(Uri uri, BrowserLaunchMode launchMode) => OpenAsync(uri, new BrowserLaunchOptions { LaunchMode = launchMode });
 
         public static async Task<bool> OpenAsync(Uri uri, BrowserLaunchOptions options)
         {
@@ -132,16 +121,11 @@ namespace Xamarin.Essentials
 
     public static class Launcher
     {
-        public static Task<bool> CanOpenAsync(string uri) => Task.FromResult(!string.IsNullOrWhiteSpace(uri));
-        public static Task<bool> CanOpenAsync(Uri uri) => Task.FromResult(uri != null);
         public static Task OpenAsync(string uri)
         {
             if (string.IsNullOrWhiteSpace(uri)) throw new ArgumentNullException(nameof(uri));
             return PhoneHooks.Open(PhoneHooks.Launcher, "launcher", uri);
         }
-        public static Task OpenAsync(Uri uri) => OpenAsync(uri?.OriginalString);
-        public static async Task<bool> TryOpenAsync(string uri) { await OpenAsync(uri).ConfigureAwait(false); return true; }
-        public static Task<bool> TryOpenAsync(Uri uri) => TryOpenAsync(uri?.OriginalString);
     }
 
     public static class TextToSpeech
@@ -158,43 +142,22 @@ namespace Xamarin.Essentials
     public static class Vibration
     {
         public static void Vibrate() => Vibrate(TimeSpan.FromMilliseconds(500));
-        public static void Vibrate(double duration) => Vibrate(TimeSpan.FromMilliseconds(duration));
         public static void Vibrate(TimeSpan duration)
         {
             if (PhoneHooks.Vibrate != null) PhoneHooks.Vibrate(duration);
             else Console.WriteLine($"vibration: {duration.TotalMilliseconds} ms");
         }
-        public static void Cancel() { }
     }
 
     public enum DisplayOrientation { Unknown = 0, Portrait = 1, Landscape = 2 }
-    public enum DisplayRotation { Unknown = 0, Rotation0 = 1, Rotation90 = 2, Rotation180 = 3, Rotation270 = 4 }
-
-    public readonly struct DisplayInfo : IEquatable<DisplayInfo>
+    public readonly struct DisplayInfo
     {
-        public DisplayInfo(double width, double height, double density, DisplayOrientation orientation, DisplayRotation rotation)
-            : this(width, height, density, orientation, rotation, 0f) { }
-        public DisplayInfo(double width, double height, double density, DisplayOrientation orientation, DisplayRotation rotation, float rate)
-        {
-            Width = width; Height = height; Density = density; Orientation = orientation; Rotation = rotation; RefreshRate = rate;
-        }
-        public double Width { get; }
-        public double Height { get; }
-        public double Density { get; }
+        public DisplayInfo(DisplayOrientation orientation) { Orientation = orientation; }
         public DisplayOrientation Orientation { get; }
-        public DisplayRotation Rotation { get; }
-        public float RefreshRate { get; }
-        public bool Equals(DisplayInfo other) => Width == other.Width && Height == other.Height && Density == other.Density
-            && Orientation == other.Orientation && Rotation == other.Rotation && RefreshRate == other.RefreshRate;
-        public override bool Equals(object obj) => obj is DisplayInfo other && Equals(other);
-        public override int GetHashCode() => (Width, Height, Density, Orientation, Rotation, RefreshRate).GetHashCode();
-        public override string ToString() =>
-            $"Height: {Height}, Width: {Width}, Density: {Density}, Orientation: {Orientation}, Rotation: {Rotation}, RefreshRate: {RefreshRate}";
     }
 
     public static class DeviceDisplay
     {
-        public static bool KeepScreenOn { get; set; }
         public static DisplayInfo MainDisplayInfo => PhoneHooks.MainDisplayInfo;
     }
 
@@ -204,8 +167,6 @@ namespace Xamarin.Essentials
         static Assembly App => AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == "NorvoTro")
             ?? Assembly.GetEntryAssembly() ?? typeof(AppInfo).Assembly;
 
-        public static string PackageName => "example.school.mobile.android";
-        public static string Name => App.GetCustomAttribute<AssemblyTitleAttribute>()?.Title ?? App.GetName().Name;
         public static string VersionString
         {
             get
@@ -214,8 +175,5 @@ namespace Xamarin.Essentials
                 return string.IsNullOrEmpty(informational) ? App.GetName().Version.ToString(3) : informational.Split('+')[0];
             }
         }
-        public static Version Version => Version.TryParse(VersionString.Split('-')[0], out var v) ? v : App.GetName().Version;
-        public static string BuildString => App.GetName().Version.Revision.ToString();
-        public static void ShowSettingsUI() => Console.WriteLine("settings: app settings shown");
     }
 }
