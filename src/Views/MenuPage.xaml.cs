@@ -15,7 +15,7 @@ namespace NorvoTro.Views
     public partial class MenuPage : ContentPage
     {
         /// <summary>
-        /// Set in the constructor and cleared after the first OnAppearing, so the role check and
+        /// Set in the constructor and cleared as the first OnAppearing begins, so the role check and
         /// the two inserts run once per page instance; running them again would insert duplicate
         /// entries.
         /// </summary>
@@ -49,6 +49,9 @@ namespace NorvoTro.Views
 
             if (shouldCheckAccess)
             {
+                // Cleared before the lookup, even when it throws, so a failed check leaves the
+                // base menu and is not retried, and an appearance during the lookup adds nothing.
+                shouldCheckAccess = false;
                 try
                 {
                     // A missing or unparsable "Developer" value counts as false, so only a stored
@@ -67,12 +70,6 @@ namespace NorvoTro.Views
                 }
                 catch (Exception)
                 {
-                }
-                finally
-                {
-                    // Cleared even when the lookup throws, so a failed check leaves the base menu
-                    // and is not retried.
-                    shouldCheckAccess = false;
                 }
             }
         }
