@@ -7,7 +7,6 @@ namespace NorvoTro.ViewModels
         public LessonViewModel(Lesson lesson)
         {
             Lesson = lesson;
-            Title = lesson?.Title;
         }
 
         public Lesson Lesson { get; }
