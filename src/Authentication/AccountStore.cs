@@ -85,11 +85,11 @@ namespace NorvoTro.Authentication
         /// </summary>
         public async System.Threading.Tasks.Task SaveAccount(Account account)
         {
-            var json = JsonConvert.SerializeObject(account);
-
             this.account = account;
             TorsavexClient.Default.SetAccessToken(account.AccessToken);
             await LoadPictureToken();
+            // Serialized only now: a refresh during the picture token request has updated the tokens.
+            var json = JsonConvert.SerializeObject(account);
             
             // Roles belong to the previous account, so the cache is dropped.
             roles = null;
