@@ -25,6 +25,7 @@ namespace NorvoTro.Services
 
         private readonly HttpClient httpClient = new HttpClient();
         private string accessToken;
+        private Task<bool> refresh = Task.FromResult(false);
 
         private TorsavexClient() { }
 
@@ -47,7 +48,7 @@ namespace NorvoTro.Services
 
             switch (response.StatusCode)
             {
-                case HttpStatusCode.Unauthorized when mayRefresh && await RefreshTokens():
+                case HttpStatusCode.Unauthorized when mayRefresh && await RefreshTokensOnce():
                     return await SendAuthenticatedAsync<T>(method, endpoint, content, null, false);
                 case HttpStatusCode.NotFound:
                     throw new NotFoundException(endpoint);
@@ -58,6 +59,11 @@ namespace NorvoTro.Services
             response.EnsureSuccessStatusCode();
             return JsonConvert.DeserializeObject<T>(await response.Content.ReadAsStringAsync());
         }
+
+        /// <summary>
+        /// Requests refused together share one refresh, since the server spends a refresh token on use.
+        /// </summary>
+        private Task<bool> RefreshTokensOnce() => refresh.IsCompleted ? refresh = RefreshTokens() : refresh;
 
         /// <summary>
         /// Gets new tokens with the stored refresh token; false when there is none or it is refused.

@@ -138,6 +138,10 @@ namespace NorvoTro.Tests
             Assert.InRange(after.ValidUntil, DateTimeOffset.UtcNow.AddSeconds(3570), DateTimeOffset.UtcNow.AddSeconds(3590)); // 10 s early
             Assert.Throws<KeyNotFoundException>(() => Account.FromProperties(new Dictionary<string, string> { ["access_token"] = "a" }));
 
+            // Requests refused together share one refresh: the server spends a refresh token on use.
+            Client.SetAccessToken("unknown");
+            Assert.All(await Task.WhenAll(Me(), Me()), p => Assert.Equal("I100001", p.Id));
+
             // A refused refresh ends in the 401.
             await Run(async () => { await AccountStore.Default.UpdateAccount(new Account { AccessToken = "unknown", RefreshToken = "unknown" }); return 0; });
             Assert.Equal(HttpStatusCode.Unauthorized, (await Assert.ThrowsAsync<HttpRequestException>(() => Me())).StatusCode);
