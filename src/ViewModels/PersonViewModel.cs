@@ -18,7 +18,6 @@ namespace NorvoTro.ViewModels
             this.id = id;
             LoadDetailsCommand = new Command(async () =>
             {
-                IsBusy = true;
                 try
                 {
                     Person = await DataStore.GetPerson(this.id);
@@ -28,10 +27,6 @@ namespace NorvoTro.ViewModels
                 {
                     Crashes.TrackError(e);
                     Title = e.Message;
-                }
-                finally
-                {
-                    IsBusy = false;
                 }
             });
         }
