@@ -1,5 +1,5 @@
 // Stand-in for the school's web API and sign-in server (not the real one): a plain OAuth2
-// authorization-code + PKCE sign-in and the API routes of /work/shared/API.md, answered from
+// authorization-code + PKCE sign-in and the API routes the app calls, answered from
 // data.json beside the assembly. Tokens live in memory only.
 using System.Buffers.Text;
 using System.Collections.Concurrent;
@@ -204,6 +204,7 @@ public static class ServerApp
                 .Concat(Names("Room", lessons.Select(l => S(l, "Room")), _ => "Room"))
                 .Concat(Names("Subject", lessons.Select(l => S(l, "Subject")), _ => "Subject"))
                 .Concat(Names("Teacher", lessons.Select(l => S(l, "TeacherAbbreviation")), n => S(Teacher(n), "DisplayName") ?? "Teacher"))
+                .Concat(Names("User", people.Select(p => S(p, "Id")), n => S(Person(n), "DisplayName")))
                 .ToArray();
         });
 

@@ -141,9 +141,10 @@ public class TimetableTests
     }
 
     [Theory]
-    [InlineData(ScheduleKind.Any, "", 17, "1A")]
+    [InlineData(ScheduleKind.Any, "", 24, "1A")]
     [InlineData(ScheduleKind.Subject, "N", 6, "Economie")]
     [InlineData(ScheduleKind.Teacher, "de vries", 1, "vrie")]
+    [InlineData(ScheduleKind.User, "sanne", 1, "I100001")]
     public async Task TimetablesAreFilteredByKindThenOnNameOrDescription(ScheduleKind kind, string text, int count, string first)
     {
         await OpenAsync("I100001", () => new ScheduleListPage(kind));
