@@ -70,11 +70,13 @@ namespace NorvoTro.Authentication
         }
 
         /// <summary>
-        /// Leaves the picture token, the roles and isInitialized as they are.
+        /// Drops the picture token, which belongs to this account; leaves the roles and
+        /// isInitialized as they are.
         /// </summary>
         public bool Clear()
         {
             account = null;
+            PictureToken = null;
             App.HasAccount = false;
             return SecureStorage.Remove(TorsavexAccountKey);
         }

@@ -10,6 +10,7 @@ namespace NorvoTro.Views
     {
         IdCardViewModel viewModel;
         bool continueTimer = true;
+        int timerRun;
 
         public IdCardPage()
         {
@@ -32,15 +33,16 @@ namespace NorvoTro.Views
             base.OnAppearing();
 
             // Re-armed on each appearance so returning to the page restarts the clock; a new timer
-            // is started every time, and one started before a quick disappear/reappear keeps
-            // running too.
+            // is started every time, and one started before a quick disappear/reappear stops at
+            // its next tick.
             continueTimer = true;
+            var run = ++timerRun;
             Device.StartTimer(TimeSpan.FromSeconds(1), () =>
             {
                 viewModel.UpdateClock();
 
                 // Returning false stops the timer, so the tick after OnDisappearing is the last.
-                return continueTimer;
+                return continueTimer && run == timerRun;
             });
             viewModel.LoadDetails.Execute(null);
         }

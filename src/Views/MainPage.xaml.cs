@@ -7,7 +7,6 @@ using NorvoTro.Models;
 using Microsoft.AppCenter;
 using Microsoft.AppCenter.Analytics;
 using Newtonsoft.Json;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -106,9 +105,9 @@ namespace NorvoTro.Views
             if (Device.RuntimePlatform == Device.Android)
                 await Task.Delay(100);
 
-            // The menu is closed after choosing a page; with SplitOnLandscape set in the
-            // constructor this condition always holds.
-            if (MasterBehavior == MasterBehavior.SplitOnLandscape || DeviceDisplay.MainDisplayInfo.Orientation == DisplayOrientation.Portrait)
+            // The menu is closed after choosing a page, unless the platform shows it split beside
+            // the page (SplitOnLandscape on a tablet in landscape), where it cannot be closed.
+            if (CanChangeIsPresented)
             {
                 IsPresented = false;
             }

@@ -75,6 +75,16 @@ namespace NorvoTro.Tests
 
             await Handset.RunAsync(() => main.NavigateFromMenu((int)MenuItemType.Groups));
             Assert.Equal("Groups", (await Handset.WaitForPageAsync<EmptyPage>()).Title);
+
+            // A tablet in landscape shows the menu beside the page (the platform then bars closing it): it stays.
+            await Handset.RunAsync(() => { main.IsPresented = true; main.CanChangeIsPresented = false; });
+            try
+            {
+                await Handset.RunAsync(() => main.NavigateFromMenu((int)MenuItemType.IdCard));
+                Assert.Same(idCard, await Handset.WaitForPageAsync<IdCardPage>());
+                Assert.True(main.IsPresented);
+            }
+            finally { await Handset.RunAsync(() => main.CanChangeIsPresented = true); }
         }
 
         [Theory]

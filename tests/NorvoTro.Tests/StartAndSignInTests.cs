@@ -36,8 +36,12 @@ namespace NorvoTro.Tests
         [Fact]
         public async Task SignInStoresTheAccountAndShowsMainPage()
         {
+            await phone.SignInAsync("I100001");
+            var firstPictureToken = AccountStore.Default.PictureToken;
             await phone.SignInAsync("I100002");
 
+            // Signed out and in as somebody else: the picture token is that person's own.
+            Assert.NotEqual(firstPictureToken, AccountStore.Default.PictureToken);
             var stored = JsonConvert.DeserializeObject<Account>(await SecureStorage.GetAsync("TorsavexAccount"));
             Assert.Equal("I100002@torsavex.example", stored.Username);
             Assert.Equal("I100002@torsavex.example", AccountStore.Default.Username);
