@@ -133,8 +133,8 @@ namespace NorvoTro.Authentication
             {
                 if (!developer.HasValue)
                 {
-                    var accessToken = SecureStorage.GetAsync(key: "Developer").Result;
-                    developer = bool.TryParse(value: accessToken, out bool isDeveloper) && isDeveloper;
+                    var storedValue = SecureStorage.GetAsync(key: "Developer").Result;
+                    developer = bool.TryParse(value: storedValue, out bool isDeveloper) && isDeveloper;
                 }
 
                 return developer.Value;

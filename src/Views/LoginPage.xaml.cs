@@ -65,10 +65,10 @@ namespace NorvoTro.Views
             // Set global Authenticator
             AuthenticationState.Authenticator = authenticator;
             // Initialize Presenter
-            var p = new OAuthLoginPresenter();
+            var presenter = new OAuthLoginPresenter();
             // Subscribing before Login ensures the completion event cannot be missed.
-            p.Completed += OnAuthCompleted;
-            p.Login(authenticator);
+            presenter.Completed += OnAuthCompleted;
+            presenter.Login(authenticator);
         }
         /// When the login popup as completed check if it was succesful then get the persons username from the API, save the account information and set the the mainpage.
         private async void OnAuthCompleted(object sender, AuthenticatorCompletedEventArgs e)
