@@ -40,9 +40,8 @@ namespace NorvoTro.Views
             // re-enters this handler and returns at the type check.
             CanvasListView.SelectedItem = null;
 
-            var link = course.Link;
             // Color.FromArgb with three arguments is opaque red 0x66, green 0x33, blue 0x66.
-            await Browser.OpenAsync(link, new BrowserLaunchOptions {
+            await Browser.OpenAsync(course.Link, new BrowserLaunchOptions {
                 LaunchMode = BrowserLaunchMode.SystemPreferred,
                 TitleMode = BrowserTitleMode.Show,
                 PreferredToolbarColor = System.Drawing.Color.FromArgb(0x66, 0x33, 0x66)

@@ -54,8 +54,8 @@ namespace NorvoTro.Views
         {
             // Initialize OAuth Authenticator
             var authenticator = new ProofKeyOAuth2Authenticator(
-                    "YOUR_CLIENT_ID",
-                    "YOUR_CLIENT_SECRET",
+                    AuthenticationSettings.ClientId,
+                    AuthenticationSettings.ClientSecret,
                     string.Join(" ", AuthenticationSettings.Scopes),
                     new Uri("https://identity.torsavex.example/connect/authorize"),
                     new Uri(AuthenticationSettings.RedirectUri),
